@@ -1,0 +1,17 @@
+using System.Windows.Controls;
+using Finkit.ManicTime.Client.Main.Views;
+
+namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
+{
+  /// <summary>
+  ///   Interaction logic for AddExchangeCalendarSourceTimelineView.xaml
+  /// </summary>
+  public partial class AddExchangeCalendarSourceTimelineView :
+    ViewControl
+  {
+    public AddExchangeCalendarSourceTimelineView()
+    {
+      InitializeComponent();
+    }
+  }
+}

@@ -1,0 +1,33 @@
+namespace Plugins.CustomTitle;
+
+using System;
+using JumpList.Automatic;
+
+public class AutomaticDestinationWithTimestamp
+{
+    private readonly AutomaticDestination automaticDestination;
+
+    private readonly DateTime timestamp;
+
+    public AutomaticDestination AutomaticDestination
+    {
+        get
+        {
+            return this.automaticDestination;
+        }
+    }
+
+    public DateTime Timestamp
+    {
+        get
+        {
+            return this.timestamp;
+        }
+    }
+
+    public AutomaticDestinationWithTimestamp(AutomaticDestination automaticDestination, DateTime timestamp)
+    {
+        this.automaticDestination = automaticDestination;
+        this.timestamp = timestamp;
+    }
+}

@@ -1,0 +1,54 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Runtime.InteropServices;
+using Finkit.ManicTime.Common.Win32.COM;
+using ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
+using ManicTime.Client.Tracker.Win.EventTracking.Publishers.ApplicationTracking.Handlers.DocumentTracking;
+
+namespace Plugins.AutoDeskInventor
+{
+    [DocumentRetreiverAttribute(DocumentCacheOption = DocumentCacheOption.UseCache)]
+    public class InventorRetriever : DocumentRetreiverBase
+    {
+        private const uint ServerCallRetryLater = 2147549450u;
+
+        private readonly Dictionary<string, DocumentInfo> _inventorPathCache = new Dictionary<string, DocumentInfo>();
+        protected override bool CheckForProcess(ApplicationInfo application)
+        {
+            return string.Equals(application.ProcessName, "Inventor", StringComparison.OrdinalIgnoreCase);
+        }
+
+        private DocumentInfo GetActiveInventorDocInfo()
+        {
+            DocumentInfo docInfo = null;
+            dynamic inventorApp = null;
+
+            try
+            {
+                var progId = "Inventor.Application";
+
+                var app = MarshalEx.GetActiveObject(progId);
+                inventorApp = app;
+
+                dynamic activeDocument = ReflectionDynamicWrapperExtension.GetReflectionDynamicWrapper(inventorApp).ActiveDocument;
+                dynamic path = ReflectionDynamicWrapperExtension.GetReflectionDynamicWrapper(activeDocument).FullFileName;
+                if (string.IsNullOrEmpty(path)) return null;
+
+                docInfo = new DocumentInfo
+                {
+                    DocumentGroupName = Path.GetDirectoryName(path),
+                    DocumentName = path
+                };
+                docInfo.DocumentType = "part.inventor";
+            }
+            finally
+            {
+                if (inventorApp != null)
+                    Marshal.FinalReleaseComObject(inventorApp);
+            }
+            return docInfo;
+
+        }
+    }
+}
