@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Runtime.InteropServices;
 using Finkit.ManicTime.Common.Win32.COM;
+using Finkit.ManicTime.Shared.Logging;
 using ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
 using ManicTime.Client.Tracker.Win.EventTracking.Publishers.ApplicationTracking.Handlers.DocumentTracking;
 
@@ -17,6 +18,28 @@ namespace Plugins.AutoDeskInventor
         protected override bool CheckForProcess(ApplicationInfo application)
         {
             return string.Equals(application.ProcessName, "Inventor", StringComparison.OrdinalIgnoreCase);
+        }
+
+        protected override DocumentInfo GetDocumentInfo(ApplicationInfo application)
+        {
+            var title = application.WindowTitle ?? string.Empty;
+            try
+            {
+                var docInfo = GetActiveInventorDocInfo();
+                if (docInfo != null)
+                    _inventorPathCache[title] = docInfo;
+                return docInfo;
+            }
+            catch (COMException e) when (unchecked((uint)e.ErrorCode) == ServerCallRetryLater)
+            {
+                // Inventor is busy: give the document last seen with this title.
+                return _inventorPathCache.GetValueOrDefault(title);
+            }
+            catch (Exception e)
+            {
+                ApplicationLog.WriteError(e);
+                return null;
+            }
         }
 
         private DocumentInfo GetActiveInventorDocInfo()
