@@ -1,10 +1,12 @@
 // Does the host's part: loads every built plug-in, then asks them what the user is working on.
-//   document <process> <product major version> "<window title>" [--data <folder>]
+//   document <process> <product major version> "<window title>" [--data <folder>] [--jumplists]
+// A title of "-" reads titles from standard input, one a line, until it ends.
 using ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
 using ManicTime.Hosting;
 
 var arguments = args.ToList();
 var dataDir = TakeOption("--data") ?? Path.Combine(Directory.GetCurrentDirectory(), "hostdata");
+var jumpLists = arguments.Remove("--jumplists");
 
 if (arguments.Count < 1)
     return Usage();
@@ -15,22 +17,32 @@ host.Load(assemblies);
 Console.WriteLine($"plug-ins: {string.Join(", ", assemblies.Select(a => a.GetName().Name))}; {host.Failures.Count} failed");
 foreach (var failure in host.Failures)
     Console.WriteLine("  " + failure);
+if (jumpLists)
+    host.Settings.Set("GetRecentJumpListFiles", true);
 
 switch (arguments[0])
 {
     case "document" when arguments.Count == 4:
-        var application = new ApplicationInfo
+        var titles = arguments[3] == "-" ? ReadLines() : new[] { arguments[3] };
+        var found = false;
+        var window = 0;
+        foreach (var title in titles)
         {
-            ProcessName = arguments[1],
-            ProductMajorPart = int.Parse(arguments[2]),
-            WindowTitle = arguments[3],
-            ProcessId = Environment.ProcessId
-        };
-        var document = host.GetDocument(application);
-        Console.WriteLine(document == null
-            ? "no document found"
-            : $"group: {document.DocumentGroupName}\nname: {document.DocumentName}\ntype: {document.DocumentType}");
-        return document == null ? 1 : 0;
+            var application = new ApplicationInfo
+            {
+                ProcessName = arguments[1],
+                ProductMajorPart = int.Parse(arguments[2]),
+                WindowTitle = title,
+                ProcessId = Environment.ProcessId,
+                WindowHandle = ++window
+            };
+            var document = host.GetDocument(application);
+            found |= document != null;
+            Console.WriteLine(document == null
+                ? "no document found"
+                : $"group: {document.DocumentGroupName}\nname: {document.DocumentName}\ntype: {document.DocumentType}");
+        }
+        return found ? 0 : 1;
     default:
         return Usage();
 }
@@ -45,8 +57,14 @@ string TakeOption(string name)
     return value;
 }
 
+static IEnumerable<string> ReadLines()
+{
+    while (Console.ReadLine() is { } line)
+        yield return line;
+}
+
 static int Usage()
 {
-    Console.Error.WriteLine("usage: document <process> <product major version> \"<window title>\" [--data <folder>]");
+    Console.Error.WriteLine("usage: document <process> <product major version> \"<window title>\"|- [--data <folder>] [--jumplists]");
     return 2;
 }

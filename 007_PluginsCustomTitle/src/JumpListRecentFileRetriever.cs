@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using Finkit.ManicTime.Shared;
+using Finkit.ManicTime.Shared.Logging;
 using JumpList;
 using JumpList.Automatic;
 
@@ -44,6 +45,34 @@ namespace Plugins.CustomTitle
             if (enabled)
             {
                 EnsureInitialized();
+            }
+        }
+
+        /// <summary>
+        /// The full path of the recent file whose name starts the document name, looked up first in the
+        /// jump list already found for the process, else in all lists; null when none matches.
+        /// RecentFileRetrieved is false when the lists could not be read.
+        /// </summary>
+        public (string FilePath, bool RecentFileRetrieved) GetRecentFilePathDocument(string documentName, int processId)
+        {
+            try
+            {
+                var automaticDestinationOfProcess = GetAutomaticDestinationForProcessId(processId);
+                var (appId, path, _) = automaticDestinationOfProcess != null
+                    ? GetAutoDestPathForProcessId(automaticDestinationOfProcess, documentName)
+                    : GetLatestAutomaticDestination(documentName);
+
+                if (path != null)
+                {
+                    _automaticDestinationFileByProcessId.AddOrUpdate(processId, appId);
+                }
+
+                return (path, true);
+            }
+            catch (Exception ex)
+            {
+                ApplicationLog.WriteError(ex);
+                return (null, false);
             }
         }
 
