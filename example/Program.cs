@@ -1,12 +1,20 @@
 // Does the host's part: loads every built plug-in, then asks them what the user is working on.
 //   document <process> <product major version> "<window title>" [--data <folder>] [--jumplists]
 // A title of "-" reads titles from standard input, one a line, until it ends.
+//   status <process> <product major version> --window <file>
+// --window opens a window described in a JSON file (handle, title, element tree) on the UI Automation
+// stand-in; the document and status questions are then asked for that window.
+using System.Text.Json.Nodes;
+using ManicTime.Client.Tracker.EventTracking.Handlers.StatusTracking;
 using ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
 using ManicTime.Hosting;
+using UIAComWrapper;
 
 var arguments = args.ToList();
 var dataDir = TakeOption("--data") ?? Path.Combine(Directory.GetCurrentDirectory(), "hostdata");
 var jumpLists = arguments.Remove("--jumplists");
+var windowFile = TakeOption("--window");
+var windowHandle = windowFile == null ? 0 : OpenWindow(windowFile);
 
 if (arguments.Count < 1)
     return Usage();
@@ -34,7 +42,7 @@ switch (arguments[0])
                 ProductMajorPart = int.Parse(arguments[2]),
                 WindowTitle = title,
                 ProcessId = Environment.ProcessId,
-                WindowHandle = ++window
+                WindowHandle = windowHandle != 0 ? windowHandle : ++window
             };
             var document = host.GetDocument(application);
             found |= document != null;
@@ -43,9 +51,26 @@ switch (arguments[0])
                 : $"group: {document.DocumentGroupName}\nname: {document.DocumentName}\ntype: {document.DocumentType}");
         }
         return found ? 0 : 1;
+    case "status" when arguments.Count == 3:
+        var status = host.GetApplicationStatus(new ActiveProcess { ProcessName = arguments[1], ProductMajorPart = int.Parse(arguments[2]) }, windowHandle);
+        Console.WriteLine(status?.ToString() ?? "no status");
+        return 0;
     default:
         return Usage();
 }
+
+static nint OpenWindow(string file)
+{
+    var window = JsonNode.Parse(File.ReadAllText(file));
+    var handle = (nint)(long)window["handle"];
+    Desktop.Open(handle, (string)window["title"], Element(window["root"]));
+    return handle;
+}
+
+static AutomationElement Element(JsonNode node) =>
+    new(ControlType.FromName((string)node["type"]), (string)node["name"] ?? "", (string)node["value"],
+        (bool?)node["enabled"] ?? true, (string)node["description"] ?? "", (string)node["defaultAction"] ?? "",
+        node["children"]?.AsArray().Select(Element));
 
 string TakeOption(string name)
 {
@@ -65,6 +90,7 @@ static IEnumerable<string> ReadLines()
 
 static int Usage()
 {
-    Console.Error.WriteLine("usage: document <process> <product major version> \"<window title>\"|- [--data <folder>] [--jumplists]");
+    Console.Error.WriteLine("usage: document <process> <product major version> \"<window title>\"|- [--data <folder>] [--jumplists] [--window <file>]\n" +
+        "       status <process> <product major version> --window <file> [--data <folder>]");
     return 2;
 }

@@ -6,6 +6,7 @@ using Finkit.ManicTime.Shared.AppSettings;
 using Finkit.ManicTime.Shared.Logging;
 using Finkit.ManicTime.Shared.Plugins;
 using Finkit.ManicTime.Shared.Plugins.ServiceProviders.Manager;
+using ManicTime.Client.Tracker.EventTracking.Handlers.StatusTracking;
 using ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
 using Microsoft.Extensions.DependencyInjection;
 
@@ -136,6 +137,12 @@ namespace ManicTime.Hosting
                 .OrderBy(r => r.GetType().GetCustomAttribute<DocumentRetreiverAttribute>()?.CallOrder ?? 0)
                 .Select(r => r.GetDocument(application))
                 .FirstOrDefault(d => d != null);
+
+        /// <summary>Asks the application status providers until one answers.</summary>
+        public ApplicationStatus? GetApplicationStatus(ActiveProcess process, nint windowHandle) =>
+            GetServices<IApplicationStatusProvider>()
+                .Select(p => p.GetApplicationStatus(process, windowHandle))
+                .FirstOrDefault(s => s != null);
 
         public void Dispose()
         {

@@ -1,6 +1,6 @@
 using ManicTime.Client.Tracker.EventTracking.Handlers.StatusTracking;
 using ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
-using ManicTime.Client.Tracker.Win;
+using Finkit.ManicTime.Common.Win32;
 using Microsoft.Extensions.Logging;
 using UIAComWrapper;
 
