@@ -2,6 +2,7 @@
 //   document <process> <product major version> "<window title>" [--data <folder>] [--jumplists]
 // A title of "-" reads titles from standard input, one a line, until it ends.
 //   status <process> <product major version> --window <file>
+//   calendar outlook|exchange|google <from> <to> [<events file>]   (times as yyyy-MM-ddTHH:mm, local)
 // --window opens a window described in a JSON file (handle, title, element tree) on the UI Automation
 // stand-in; the document and status questions are then asked for that window.
 using System.Text.Json.Nodes;
@@ -55,6 +56,26 @@ switch (arguments[0])
         var status = host.GetApplicationStatus(new ActiveProcess { ProcessName = arguments[1], ProductMajorPart = int.Parse(arguments[2]) }, windowHandle);
         Console.WriteLine(status?.ToString() ?? "no status");
         return 0;
+    case "calendar" when arguments.Count >= 4:
+        var typeName = "ManicTime/" + arguments[1] switch { "outlook" => "OutlookCalendar", "exchange" => "ExchangeCalendar", _ => "GoogleCalendar" };
+        if (!host.Registry.TimelineFactories.ContainsKey(typeName))
+        {
+            Console.WriteLine($"no timeline type {typeName} is registered");
+            return 1;
+        }
+        var timeline = host.Registry.Create(typeName, "");
+        try
+        {
+            var dayView = host.LoadDayView(timeline, DateTime.Parse(arguments[2]), DateTime.Parse(arguments[3]));
+            foreach (var activity in dayView.Activities.OrderBy(a => a.StartTime))
+                Console.WriteLine($"{activity.StartTime:yyyy-MM-dd HH:mm}-{activity.EndTime:HH:mm} [{activity.Group?.DisplayName}] {activity.DisplayName}");
+            return 0;
+        }
+        catch (Exception e)
+        {
+            Console.WriteLine($"the day view failed: {e.GetType().Name}: {e.Message}");
+            return 1;
+        }
     default:
         return Usage();
 }
@@ -91,6 +112,7 @@ static IEnumerable<string> ReadLines()
 static int Usage()
 {
     Console.Error.WriteLine("usage: document <process> <product major version> \"<window title>\"|- [--data <folder>] [--jumplists] [--window <file>]\n" +
-        "       status <process> <product major version> --window <file> [--data <folder>]");
+        "       status <process> <product major version> --window <file> [--data <folder>]\n" +
+        "       calendar outlook|exchange|google <from> <to> [<events file>] [--data <folder>]");
     return 2;
 }

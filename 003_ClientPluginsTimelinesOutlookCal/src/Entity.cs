@@ -15,6 +15,8 @@ namespace ClientPlugins.Timelines.OutlookCalendar
 
     public class OutlookCalendarTimeline : Finkit.ManicTime.Plugins.Timelines.Timeline
     {
+        public const string TimelineSourceType = OutlookCalendarPlugin.TimelineTypeName;
+
         public List<OutlookCalendar> OutlookCalendars
         {
             get => GetPropertyValueOrDefault<List<OutlookCalendar>>("OutlookCalendars") ?? (OutlookCalendars = []);

@@ -31,3 +31,41 @@ namespace Finkit.ManicTime.Shared.Helpers
         }
     }
 }
+
+namespace Finkit.ManicTime.Shared.Helpers
+{
+    public static class ColorHelper
+    {
+        /// <summary>A color as 0xRRGGBB.</summary>
+        public static int RgbValuesToColor(int red, int green, int blue) => (red << 16) | (green << 8) | blue;
+    }
+
+    public static class RandomColorGenerator
+    {
+        /// <summary>A light color that is always the same for the same text.</summary>
+        public static int GetRandomColor(string text)
+        {
+            var hash = text.Aggregate(17, (h, c) => unchecked(h * 31 + c));
+            return ColorHelper.RgbValuesToColor(128 + (hash & 127), 128 + ((hash >> 7) & 127), 128 + ((hash >> 14) & 127));
+        }
+    }
+
+    public static class ThreadHelper
+    {
+        public static void QueueUserWorkItem(Action action) => ThreadPool.QueueUserWorkItem(_ => action());
+    }
+
+    public static class EnumerableHelper
+    {
+        public static void Each<T>(this IEnumerable<T> items, Action<T> action)
+        {
+            foreach (var item in items)
+                action(item);
+        }
+    }
+
+    public static class SharedDateTimeHelper
+    {
+        public static string FormatIso8601(DateTimeOffset time) => time.ToString("o", System.Globalization.CultureInfo.InvariantCulture);
+    }
+}

@@ -2,6 +2,12 @@
 using System.IO;
 using System.Linq.Expressions;
 using System.Reflection;
+using Finkit.ManicTime.Client.Timelines.Messaging;
+using Finkit.ManicTime.Client.Views.DayView;
+using Finkit.ManicTime.Common;
+using Finkit.ManicTime.Common.Servers.Repositories;
+using Finkit.ManicTime.Plugins;
+using Finkit.ManicTime.Plugins.Timelines;
 using Finkit.ManicTime.Shared.AppSettings;
 using Finkit.ManicTime.Shared.Logging;
 using Finkit.ManicTime.Shared.Plugins;
@@ -30,6 +36,11 @@ namespace ManicTime.Hosting
         }
 
         public GlobalAppSettings Settings { get; }
+
+        /// <summary>What the plug-ins registered: timeline and source types, factories, fetchers, loaders.</summary>
+        public TimelineRegistry Registry { get; } = new();
+
+        public TimelinesMessageClient TimelinesMessageClient { get; } = new();
 
         public IReadOnlyList<object> Plugins => _plugins;
 
@@ -65,6 +76,13 @@ namespace ManicTime.Hosting
             services.AddLogging();
             services.AddSingleton(Settings);
             services.AddSingleton(context);
+            services.AddSingleton<ITranslator, Translator>();
+            services.AddSingleton<ITimelineTypeRegistry>(Registry);
+            services.AddSingleton<ISourceTypeRegistry>(Registry);
+            services.AddSingleton<ITimelineFactory>(Registry);
+            services.AddSingleton<ITimelineEntityFactory>(Registry);
+            services.AddSingleton(new IPE());
+            services.AddSingleton(TimelinesMessageClient);
 
             var types = LoadableTypes(assembly);
             foreach (var type in types.Where(t => typeof(IServiceConfigurator).IsAssignableFrom(t) && !t.IsAbstract))
@@ -143,6 +161,24 @@ namespace ManicTime.Hosting
             GetServices<IApplicationStatusProvider>()
                 .Select(p => p.GetApplicationStatus(process, windowHandle))
                 .FirstOrDefault(s => s != null);
+
+        /// <summary>
+        /// Loads one timeline's day view through the loader registered for its type, as the host's day
+        /// view does; a failure the loader reports is thrown.
+        /// </summary>
+        public DayViewLoadResult LoadDayView(Timeline timeline, DateTime fromLocalTime, DateTime toLocalTime)
+        {
+            var done = new TaskCompletionSource<DayViewLoadResult>();
+            Registry.DayViewLoaders[timeline.TypeName].BeginLoad(new Dictionary<Timeline, object> { [timeline] = null }, fromLocalTime, toLocalTime,
+                (results, error) =>
+                {
+                    if (error != null)
+                        done.TrySetException(error);
+                    else
+                        done.TrySetResult(results[timeline]);
+                });
+            return done.Task.GetAwaiter().GetResult();
+        }
 
         public void Dispose()
         {

@@ -209,7 +209,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
             }));
         }
 
-        private Color GetColor(string calendarId)
+        private int GetColor(string calendarId)
         {
             if (State.EditedTimeline != null)
             {
