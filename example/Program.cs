@@ -8,6 +8,11 @@
 using System.Text.Json.Nodes;
 using ManicTime.Client.Tracker.EventTracking.Handlers.StatusTracking;
 using ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
+using CalendarServers;
+using ClientPlugins.Timelines.GoogleCalendar;
+using Finkit.ManicTime.Plugins.Timelines;
+using Google.Apis.Auth.OAuth2.Responses;
+using Google.Apis.Util.Store;
 using ManicTime.Hosting;
 using UIAComWrapper;
 
@@ -64,6 +69,7 @@ switch (arguments[0])
             return 1;
         }
         var timeline = host.Registry.Create(typeName, "");
+        var server = arguments.Count > 4 ? SeedServer(timeline, arguments[4]) : null;
         try
         {
             var dayView = host.LoadDayView(timeline, DateTime.Parse(arguments[2]), DateTime.Parse(arguments[3]));
@@ -76,8 +82,35 @@ switch (arguments[0])
             Console.WriteLine($"the day view failed: {e.GetType().Name}: {e.Message}");
             return 1;
         }
+        finally
+        {
+            server?.Dispose();
+        }
     default:
         return Usage();
+}
+
+// Starts the calendar server stand-in of the timeline's type, seeded from the events file, and
+// points the plug-in at it with a stored sign-in. The file: {"calendars": [{"id", "summary",
+// "color", "show"}], "events": [{"calendar", "id", "summary", "start", "end", "allDay", "location"}]}.
+IDisposable SeedServer(Timeline timeline, string file)
+{
+    var seed = JsonNode.Parse(File.ReadAllText(file));
+    if (timeline is not GoogleCalendarTimeline googleTimeline)
+        return null;
+    var google = new GoogleCalendarServer();
+    foreach (var calendar in seed["calendars"].AsArray())
+        google.AddCalendar((string)calendar["id"], (string)calendar["summary"], (string)calendar["color"]);
+    foreach (var item in seed["events"].AsArray())
+        google.AddEvent((string)item["calendar"], (string)item["id"], (string)item["summary"], DateTimeOffset.Parse((string)item["start"]),
+            DateTimeOffset.Parse((string)item["end"]), (bool?)item["allDay"] ?? false, (string)item["location"]);
+    host.GetServices<GoogleCalendarService>().Single().BaseAddress = google.BaseAddress + "calendar/v3/";
+    googleTimeline.TimelineKey = "example-account";
+    googleTimeline.CalendarsToShow = seed["calendars"].AsArray().Where(c => (bool?)c["show"] ?? true).Select(c => (string)c["id"]).ToArray();
+    new FileDataStore(Path.Combine(dataDir, "Plugins", "Plugins.GoogleCalendar"), true)
+        .StoreAsync(googleTimeline.TimelineKey, new TokenResponse { AccessToken = google.Token, ExpiresInSeconds = 3600, IssuedUtc = DateTime.UtcNow })
+        .Wait();
+    return google;
 }
 
 static nint OpenWindow(string file)

@@ -1,3 +1,4 @@
+using ClientPlugins.Timelines.GoogleCalendar.Wizard;
 using Finkit.ManicTime.Shared.Plugins.ServiceProviders.Manager;
 using ManicTime;
 using Microsoft.Extensions.DependencyInjection;
@@ -22,6 +23,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar
         /// <param name="services">The service collection to insert the service requirements into.</param>
         public void ConfigureServices(IServiceCollection services)
         {
+            services.AddTransient<AddGoogleCalendarTimelineViewModel>();
             services.AddSingleton(new GoogleCalendarService(_pluginContext.ContentDir));
             services.AddSingleton<GoogleCalendarActivityFetcher>();
             services.AddSingleton<GoogleCalendarDayViewLoader>();

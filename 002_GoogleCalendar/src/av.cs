@@ -1,0 +1,12 @@
+#pragma warning disable
+using System;
+using System.IO;
+
+/// <summary>
+/// The reader of StringLookup's hidden string table. The table and its encoding aren't part of these
+/// sources and aren't rebuilt: reading it fails, so no hidden string can be given.
+/// </summary>
+internal static class av
+{
+    public static Stream mh(Stream stream) => throw new NotSupportedException("The hidden string table is not available.");
+}
