@@ -38,8 +38,11 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
             var currentShift = DayStartShift.GetCurrentShift(_globalAppSettings);
             var fromLocalTime = startDate.ToDateTime().AddHours(currentShift.Time.Hours).AddMinutes(currentShift.Time.Minutes);
             var toLocalTime = endDate.ToDateTime().AddHours(currentShift.Time.Hours).AddMinutes(currentShift.Time.Minutes);
-            var calendarEvents = _ipe.StreamFast(new StreamRequestFast { FromTime = fromLocalTime, ToTime = toLocalTime })
-                .Select(t => new PerfActivity2(t, getActivity(), getGroup()) as Activity)
+            var exchangeCalendarTimeline = (ExchangeCalendarTimeline)timeline;
+            if (exchangeCalendarTimeline.AccessToken != null)
+                _credentials.SetGlobalCredentialsFromTimelineOptions(exchangeCalendarTimeline);
+            var calendarEvents = ExchangeCalendarImporter.GetEvents(exchangeCalendarTimeline, getGroup, getActivity, fromLocalTime, toLocalTime,
+                    _office365CalenderService, _ipe.Decrypt, currentShift.Time)
                 .OrderBy(a => a.EndTime);
             foreach (var calendarEvent in calendarEvents)
                 yield return calendarEvent;

@@ -10,6 +10,7 @@ using System.Collections.Generic;
 using Finkit.ManicTime.Plugins;
 using Finkit.ManicTime.Common.Servers.Repositories;
 using Finkit.ManicTime.Shared.AppSettings;
+using Finkit.ManicTime.Shared.Time;
 
 namespace ClientPlugins.Timelines.ExchangeCalendar
 {
@@ -39,7 +40,11 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
                 {
                     Func<Group> getGroup = () => _timelineEntityFactory.Create<Group>(timeline);
                     Func<Activity> getActivity = () => _timelineEntityFactory.Create<Activity>(timeline);
-                    var calendarEvents = _ipe.StreamFast(new StreamRequestFast { FromTime = fromLocalTime, ToTime = toLocalTime }).ConvertAll(t => new PerfActivity2(t, getActivity(), getGroup())).ToArray();
+                    var exchangeCalendarTimeline = (ExchangeCalendarTimeline)timeline;
+                    if (exchangeCalendarTimeline.AccessToken != null)
+                        _credentials.SetGlobalCredentialsFromTimelineOptions(exchangeCalendarTimeline);
+                    var calendarEvents = ExchangeCalendarImporter.GetEvents(exchangeCalendarTimeline, getGroup, getActivity, fromLocalTime, toLocalTime,
+                        _office365CalenderService, _ipe.Decrypt, DayStartShift.GetCurrentShift(_globalAppSettings).Time);
                     results.Add(timeline, new DayViewLoadResult(calendarEvents, new Folder[0], null));
                 }
 

@@ -163,13 +163,13 @@ namespace ManicTime.Hosting
                 .FirstOrDefault(s => s != null);
 
         /// <summary>
-        /// Loads one timeline's day view through the loader registered for its type, as the host's day
-        /// view does; a failure the loader reports is thrown.
+        /// Loads one timeline's day view through the given loader, else the one registered for its type,
+        /// as the host's day view does; a failure the loader reports is thrown.
         /// </summary>
-        public DayViewLoadResult LoadDayView(Timeline timeline, DateTime fromLocalTime, DateTime toLocalTime)
+        public DayViewLoadResult LoadDayView(Timeline timeline, DateTime fromLocalTime, DateTime toLocalTime, IDayViewLoader loader = null)
         {
             var done = new TaskCompletionSource<DayViewLoadResult>();
-            Registry.DayViewLoaders[timeline.TypeName].BeginLoad(new Dictionary<Timeline, object> { [timeline] = null }, fromLocalTime, toLocalTime,
+            (loader ?? Registry.DayViewLoaders[timeline.TypeName]).BeginLoad(new Dictionary<Timeline, object> { [timeline] = null }, fromLocalTime, toLocalTime,
                 (results, error) =>
                 {
                     if (error != null)

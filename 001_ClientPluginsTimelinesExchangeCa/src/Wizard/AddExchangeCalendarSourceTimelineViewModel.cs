@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics.CodeAnalysis;
+using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Threading;
 using Finkit.ManicTime.Client.Main.Views;
@@ -9,13 +10,13 @@ using Finkit.ManicTime.Common.Core;
 using Finkit.ManicTime.Common.Localization;
 using Finkit.ManicTime.Common.Servers.Repositories;
 using Finkit.ManicTime.Plugins;
+using Finkit.ManicTime.Plugins.Activities;
+using Finkit.ManicTime.Plugins.Groups;
 using Finkit.ManicTime.Shared;
 using Finkit.ManicTime.Shared.AppSettings;
 using Finkit.ManicTime.Shared.Helpers;
-using Finkit.ManicTime.Shared.Identification;
 using Finkit.ManicTime.Shared.Logging;
-using ManicTime.Office365Calendar.Abstract;
-using ManicTime.Office365Calendar.Configuration;
+using Finkit.ManicTime.Shared.Time;
 
 namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
 {
@@ -213,6 +214,60 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
       {
         ConnectionStatusVisible = true;
 
+        return false;
+      }
+
+      return true;
+    }
+
+    private bool TrySaveTimeline()
+    {
+      try
+      {
+        ExchangeCalendarTimeline timeline;
+
+        if (State.EditedTimeline == null)
+        {
+          timeline = (ExchangeCalendarTimeline)_timelineFactory.Create(ExchangeCalendarLoaderPluginConstants.TimelineTypeName, ExchangeCalendarLoaderPluginConstants.TimelineTypeName);
+          timeline.SourceTypeName = ExchangeCalendarLoaderPluginConstants.SourceTypeName;
+        }
+        else
+        {
+          timeline = (ExchangeCalendarTimeline)State.EditedTimeline;
+        }
+
+        timeline.DisplayName = string.IsNullOrEmpty(Title)
+          ? Translation.Current[TranslationKeys.Timelines.Exchange255.ExchangeTimelineName]
+          : Title;
+        timeline.UpdateInterval = TimeSpan.FromSeconds(int.Parse(UpdateInterval));
+        timeline.SourceAddress = "";
+        timeline.Color = GetColor();
+        timeline.AccessToken = _credentials.AccessToken;
+        timeline.ValidUntilUtc = SharedDateTimeHelper.FormatIso8601(_credentials.ValidUntilUtc);
+        timeline.SerializedTokenCache = _credentials.SerializedTokenCache.Select(a => (int)a).ToArray();
+        timeline.SerializedTokenCacheFormat = _credentials.SerializedTokenCacheFormat;
+
+        ExchangeCalendarImporter.GetEvents(timeline,
+          () => _timelineEntityFactory.Create<Group>(timeline),
+          () => _timelineEntityFactory.Create<Activity>(timeline),
+          Clock.Now().Date,
+          Clock.Now().AddDays(1).Date,
+          _office365CalenderService,
+          _iIpe.Decrypt,
+          DayStartShift.GetCurrentShift(_globalAppSettings).Time);
+
+        if (State.EditedTimeline == null)
+        {
+          State.AddTimeline(timeline);
+        }
+        else
+        {
+          State.UpdateTimeline(timeline);
+        }
+      }
+      catch (Exception ex)
+      {
+        Error = ex;
         return false;
       }
 
