@@ -42,8 +42,6 @@ namespace ManicTime.Hosting
 
         public TimelinesMessageClient TimelinesMessageClient { get; } = new();
 
-        public IReadOnlyList<object> Plugins => _plugins;
-
         /// <summary>One line for each plug-in that failed to load.</summary>
         public IReadOnlyList<string> Failures => _failures;
 
