@@ -65,6 +65,7 @@ public class ExchangeCalendarTests : IDisposable
         _graph.AddEvent("4", "Holiday", Day, Day.AddDays(1), allDay: true);
         _graph.AddEvent("5", "Next week", Day.AddDays(7), Day.AddDays(7).AddHours(1));
         _graph.AddEvent("6", "Yesterday's all day", Day.AddDays(-1), Day, allDay: true);
+        _graph.AddEvent("7", "Trip", Day.AddDays(-1), Day.AddDays(2), allDay: true);
 
         var activities = DayView(GraphTimeline());
 
@@ -73,20 +74,22 @@ public class ExchangeCalendarTests : IDisposable
             ("Late", Day, Day.AddHours(1), true),
             ("Planning (Room 4) (Blue)", Day.AddHours(9), Day.AddHours(10), true),
             ("Call", Day.AddHours(11), Day.AddHours(11.5), true),
-            ("Holiday", Day, Day.AddDays(1), false)
+            ("Holiday", Day, Day.AddDays(1), false),
+            ("Trip", Day, Day.AddDays(1), false)
         }, activities.Select(a => (a.DisplayName, a.StartTime.DateTime, a.EndTime.DateTime, a.IsActive)).OrderBy(a => !a.IsActive).ThenBy(a => a.Item2));
         Assert.Single(activities.Select(a => a.Group).Distinct());
         Assert.Equal("Calendar", activities[0].Group.DisplayName);
-        Assert.Equal(new[] { "Late", "Planning (Room 4) (Blue)", "Call", "Holiday" }, Fetch(GraphTimeline()).Select(a => a.DisplayName));
+        Assert.Equal(new[] { "Late", "Planning (Room 4) (Blue)", "Call", "Holiday", "Trip" }, Fetch(GraphTimeline()).Select(a => a.DisplayName));
     }
 
     [Fact]
-    public void GraphRefusingTheTokenFailsTheFetch()
+    public void GraphRefusingTheTokenFailsTheFetchAndTheDayView()
     {
         var timeline = GraphTimeline();
         timeline.AccessToken = "another";
 
         Assert.IsType<HttpRequestException>(Assert.Throws<AggregateException>(() => Fetch(timeline).ToArray()).InnerException);
+        Assert.IsType<HttpRequestException>(Assert.Throws<AggregateException>(() => DayView(timeline)).InnerException);
     }
 
     [Fact]
@@ -97,6 +100,7 @@ public class ExchangeCalendarTests : IDisposable
             new CalendarItemType { ItemId = new ItemIdType { Id = "a" }, Subject = "Review", Location = "Lab", Categories = ["Red"], Start = Utc(9), End = Utc(10) },
             new CalendarItemType { ItemId = new ItemIdType { Id = "b" }, Subject = "Night", Start = Utc(-2), End = Utc(2) },
             new CalendarItemType { ItemId = new ItemIdType { Id = "c" }, Subject = "Conference", Start = Utc(0), End = Utc(24), IsAllDayEvent = true },
+            new CalendarItemType { ItemId = new ItemIdType { Id = "e" }, Subject = "Trip", Start = Utc(-24), End = Utc(48), IsAllDayEvent = true },
             new CalendarItemType { ItemId = new ItemIdType { Id = "d" }, Subject = "Later", Start = Utc(96), End = Utc(97) });
         var timeline = NewTimeline();
         timeline.Properties["Username"] = "ann@example.com";
@@ -106,6 +110,7 @@ public class ExchangeCalendarTests : IDisposable
         {
             ("Night", Day, Day.AddHours(2), true),
             ("Review (Lab) (Red)", Day.AddHours(9), Day.AddHours(10), true),
+            ("Trip", Day, Day.AddDays(1), false),
             ("Conference", Day, Day.AddDays(1), false)
         }, DayView(timeline).Select(a => (a.DisplayName, a.StartTime.DateTime, a.EndTime.DateTime, a.IsActive)).OrderBy(a => !a.IsActive).ThenBy(a => a.Item2));
 

@@ -35,20 +35,27 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
         {
             ThreadHelper.QueueUserWorkItem(() =>
             {
-                var results = new Dictionary<Timeline, DayViewLoadResult>();
-                foreach (var timeline in timelinesWithTimestamps.Keys)
+                try
                 {
-                    Func<Group> getGroup = () => _timelineEntityFactory.Create<Group>(timeline);
-                    Func<Activity> getActivity = () => _timelineEntityFactory.Create<Activity>(timeline);
-                    var exchangeCalendarTimeline = (ExchangeCalendarTimeline)timeline;
-                    if (exchangeCalendarTimeline.AccessToken != null)
-                        _credentials.SetGlobalCredentialsFromTimelineOptions(exchangeCalendarTimeline);
-                    var calendarEvents = ExchangeCalendarImporter.GetEvents(exchangeCalendarTimeline, getGroup, getActivity, fromLocalTime, toLocalTime,
-                        _office365CalenderService, _ipe.Decrypt, DayStartShift.GetCurrentShift(_globalAppSettings).Time);
-                    results.Add(timeline, new DayViewLoadResult(calendarEvents, new Folder[0], null));
-                }
+                    var results = new Dictionary<Timeline, DayViewLoadResult>();
+                    foreach (var timeline in timelinesWithTimestamps.Keys)
+                    {
+                        Func<Group> getGroup = () => _timelineEntityFactory.Create<Group>(timeline);
+                        Func<Activity> getActivity = () => _timelineEntityFactory.Create<Activity>(timeline);
+                        var exchangeCalendarTimeline = (ExchangeCalendarTimeline)timeline;
+                        if (exchangeCalendarTimeline.AccessToken != null)
+                            _credentials.SetGlobalCredentialsFromTimelineOptions(exchangeCalendarTimeline);
+                        var calendarEvents = ExchangeCalendarImporter.GetEvents(exchangeCalendarTimeline, getGroup, getActivity, fromLocalTime, toLocalTime,
+                            _office365CalenderService, _ipe.Decrypt, DayStartShift.GetCurrentShift(_globalAppSettings).Time);
+                        results.Add(timeline, new DayViewLoadResult(calendarEvents, new Folder[0], null));
+                    }
 
-                onLoadComplete(results, null);
+                    onLoadComplete(results, null);
+                }
+                catch (Exception exception)
+                {
+                    onLoadComplete(timelinesWithTimestamps.Keys.ToDictionary(t => t, t => (DayViewLoadResult)null), exception);
+                }
             });
         }
     }

@@ -74,7 +74,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
             var localTimeZoneInfo = TimeZoneInfo.FindSystemTimeZoneById(timeZone.TimeZone);
             foreach(var calendarItem in calendarItems)
             {
-                if (calendarItem.IsAllDay && !from.GetShiftedTime(dayStartShift).Equals(calendarItem.Start.DateTime) )
+                if (calendarItem.IsAllDay && !(calendarItem.Start.DateTime <= from.GetShiftedTime(dayStartShift) && calendarItem.End.DateTime > from.GetShiftedTime(dayStartShift)))
                 {
                     continue;
                 }
@@ -128,7 +128,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
             group.SourceId = "Calendar";  
             foreach(var calendarItem in calendarItems)
             {
-                if (calendarItem.IsAllDayEvent && !from.GetShiftedTime(dayStartShift).Equals(calendarItem.Start.ToLocalTime()) )
+                if (calendarItem.IsAllDayEvent && !(calendarItem.Start.ToLocalTime() <= from.GetShiftedTime(dayStartShift) && calendarItem.End.ToLocalTime() > from.GetShiftedTime(dayStartShift)))
                 {
                     continue;
                 }
