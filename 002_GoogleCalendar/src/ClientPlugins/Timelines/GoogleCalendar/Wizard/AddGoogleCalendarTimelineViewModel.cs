@@ -124,7 +124,14 @@ public class AddGoogleCalendarTimelineViewModel : WizardModel<TimelineEditorWiza
 			Title = string.IsNullOrEmpty(State.EditedTimeline.DisplayName)
 				? Translation.Current[TranslationKey.Name]
 				: State.EditedTimeline.DisplayName;
-			await LoadCalendarList();
+			try
+			{
+				await LoadCalendarList();
+			}
+			catch (Exception ex)
+			{
+				Error = ex;
+			}
 		}
 
 		AuthorizeCommand.CanExecute = isNewTimeline;
@@ -232,7 +239,7 @@ public class AddGoogleCalendarTimelineViewModel : WizardModel<TimelineEditorWiza
 
 		timeline.UpdateInterval = TimeSpan.FromMinutes(30);
 		var calendarList =
-			CalendarList.Where(c => c.IsChecked).ToArray();
+			(CalendarList ?? []).Where(c => c.IsChecked).ToArray();
 		if (calendarList.Any() is false)
 		{
 			Error = new ArgumentException(GoogleCalendarResource.mustSelectOneCalendarOrMore);
