@@ -68,7 +68,7 @@ namespace Plugins.Acrobat
                 {
                     var name = fullPathName.ToString();
 
-                    if (name.StartsWith("/C"))
+                    if (System.Text.RegularExpressions.Regex.IsMatch(name, "^/[A-Za-z]/"))
                     {
                         name = name.Substring(1, 1) + ":" + name.Substring(2);
                         name = name.Replace('/', '\\');
