@@ -67,7 +67,7 @@ public class CustomTitleTests : IDisposable
             "# notepad\t^(.+)$",
             "no tab here",
             "notepad\t^(.+) - Notepad$",
-            "code\t^(.+?) - (.+) - Code$\t\t\t^(.+?) - (.+) - Code$\t\t$2/$1\t[$2]");
+            "code\t^(.+?) - (.+) - Code$\t\t\t^(.+?) - (.+) - Code$\t\t[$2]\t$2/$1");
         WriteRules(_commonRules, "paint\t^(?:Untitled|(.+)) - Paint$");
         StartHost();
 

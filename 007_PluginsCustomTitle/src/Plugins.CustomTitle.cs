@@ -255,8 +255,8 @@ namespace Plugins.CustomTitle
 							ProcessName = values[0].Trim(),
 							GroupPattern = values[1].Trim(),
 							NamePattern = GetPart(values, 4),
-							GroupCondition = GetPart(values, 7),
-							NameCondition = GetPart(values, 6)
+							GroupCondition = GetPart(values, 6),
+							NameCondition = GetPart(values, 7)
 						};
 					}).ToArray();
 			}

@@ -50,7 +50,7 @@ namespace Plugins.CustomTitle {
         
         internal static string LocalizedText {
             get {
-                return ResourceManager.GetString("UpdateCheckUrl", resourceCulture);
+                return ResourceManager.GetString("LocalizedText", resourceCulture);
             }
         }
     }
