@@ -101,7 +101,9 @@ public class ExchangeCalendarTests : IDisposable
             new CalendarItemType { ItemId = new ItemIdType { Id = "b" }, Subject = "Night", Start = Utc(-2), End = Utc(2) },
             new CalendarItemType { ItemId = new ItemIdType { Id = "c" }, Subject = "Conference", Start = Utc(0), End = Utc(24), IsAllDayEvent = true },
             new CalendarItemType { ItemId = new ItemIdType { Id = "e" }, Subject = "Trip", Start = Utc(-24), End = Utc(48), IsAllDayEvent = true },
-            new CalendarItemType { ItemId = new ItemIdType { Id = "d" }, Subject = "Later", Start = Utc(96), End = Utc(97) });
+            new CalendarItemType { ItemId = new ItemIdType { Id = "d" }, Subject = "Later", Start = Utc(96), End = Utc(97) },
+            new CalendarItemType { ItemId = new ItemIdType { Id = "f" }, Subject = "Yesterday", Start = Utc(-10), End = Utc(-8) },
+            new CalendarItemType { ItemId = new ItemIdType { Id = "g" }, Subject = "Tomorrow", Start = Utc(30), End = Utc(31) });
         var timeline = NewTimeline();
         timeline.Properties["Username"] = "ann@example.com";
         timeline.Properties["Password"] = "secret";

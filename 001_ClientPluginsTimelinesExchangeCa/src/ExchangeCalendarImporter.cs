@@ -133,6 +133,11 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
                     continue;
                 }
 
+                if (!calendarItem.IsAllDayEvent && (calendarItem.End.ToLocalTime() <= from || calendarItem.Start.ToLocalTime() >= to))
+                {
+                    continue;
+                }
+
                 var amEvent = getNewActivity();
                 amEvent.SourceId = calendarItem.ItemId.Id;
                 amEvent.DisplayName = (calendarItem.Subject) + (string.IsNullOrEmpty(calendarItem.Location) ? "" : $" ({calendarItem.Location})") + ((calendarItem.Categories == null || calendarItem.Categories.Length == 0) ? "" : (" (" + string.Join(", ", calendarItem.Categories) + ")"));
