@@ -9,13 +9,13 @@ namespace ManicTime.Client.Plugins.Brave
     [ApplicationStatusProvider(ApplicationStatusCacheOption = ApplicationStatusCacheOption.Off)]
     public class BraveApplicationStatusProvider : IApplicationStatusProvider
     {
-        private readonly BraveUserProfileAutomation _classMinUserProfileAutomation;
+        private readonly BraveUserProfileAutomation _userProfileAutomation;
         private readonly ILogger<BraveApplicationStatusProvider> _logger;
 
         public BraveApplicationStatusProvider(ILoggerFactory loggerFactory)
         {
             _logger = loggerFactory.CreateLogger<BraveApplicationStatusProvider>();
-            _classMinUserProfileAutomation = new BraveUserProfileAutomation(loggerFactory);
+            _userProfileAutomation = new BraveUserProfileAutomation(loggerFactory);
         }
         // Gets the application status for a Brave browser window
         public ApplicationStatus? GetApplicationStatus(ActiveProcess process, nint windowHandle)
@@ -77,12 +77,12 @@ namespace ManicTime.Client.Plugins.Brave
 
         private bool Check(nint windowHandle, string user)
         {
-            if (!_classMinUserProfileAutomation.TestRules(windowHandle, user))
+            if (!_userProfileAutomation.TestRules(windowHandle, user))
             {
                 return true;
             }
 
-            return _classMinUserProfileAutomation.GetUserProfile(windowHandle, user) == null;
+            return _userProfileAutomation.GetUserProfile(windowHandle, user) == null;
         }
 
         private static string? GetWindowText(nint windowHandle)
