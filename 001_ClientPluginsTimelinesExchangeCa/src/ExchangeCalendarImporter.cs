@@ -38,20 +38,18 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
             // AzureADAccount
             if (timeline.AccessToken != null)
             {
-                var getCalendarItems = office365CalenderService.GetCalendarItems(from.AddDays(-1), to.AddDays(1), timeline).Result;
+                var calendarItems = office365CalenderService.GetCalendarItems(from.AddDays(-1), to.AddDays(1), timeline).Result;
                 var timezoneSetting = office365CalenderService.GetTimezoneSetting(timeline).Result;
 
-                var result = GetEvents(
+                return GetEvents(
                     getNewActivity,
                     getNewGroup,
-                    getCalendarItems,
+                    calendarItems,
                     from,
                     to,
                     dayStartShift,
                     timezoneSetting
                 );
-
-                return result;
             }
             
             throw new Exception("Invalid account type.");
@@ -92,8 +90,8 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
                 var amEvent = getNewActivity();
                 amEvent.SourceId = calendarItem.Id;
                 amEvent.DisplayName = calendarItem.Subject + (!string.IsNullOrEmpty(calendarItem.Location?.DisplayName) ? $" ({ calendarItem.Location.DisplayName})": "") + (calendarItem.Categories != null && calendarItem.Categories.Count > 0 ? " (" + string.Join(", ", calendarItem.Categories) + ")" : "");
-                amEvent.TooltipDescription = (amEvent.DisplayName).GetPluginTooltipDescription(calendarItem.Subject);
-                amEvent.DetailsDescription = (amEvent.DisplayName).GetPluginDetailsDescription(calendarItem.Subject);
+                amEvent.TooltipDescription = amEvent.DisplayName.GetPluginTooltipDescription(calendarItem.Subject);
+                amEvent.DetailsDescription = amEvent.DisplayName.GetPluginDetailsDescription(calendarItem.Subject);
                 amEvent.Group = group;
 
                 if (calendarItem.IsAllDay)

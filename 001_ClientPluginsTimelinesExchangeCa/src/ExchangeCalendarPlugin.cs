@@ -6,8 +6,6 @@ using Finkit.ManicTime.Plugins.Timelines;
 using Finkit.ManicTime.Shared.Plugins;
 using Finkit.ManicTime.Shared.Plugins.ServiceProviders.Manager;
 using ClientPlugins.Timelines.ExchangeCalendar.Wizard;
-using Finkit.ManicTime.Shared.Plugins;
-using Finkit.ManicTime.Shared.Plugins.ServiceProviders.Manager;
 using System;
 using ManicTime;
 
@@ -40,7 +38,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
                 .WithGetDescription(() =>
                     translator.GetTranslation("ManicTime.Plugin.ExchangeCalendar.SourceDescription"));
 
-        timelineTypeRegistry.RegisterTimeline(timelineType);
+            timelineTypeRegistry.RegisterTimeline(timelineType);
             timelineTypeRegistry.RegisterTimelineFactory(ExchangeCalendarLoaderPluginConstants.TimelineTypeName,
                 () => new ExchangeCalendarTimeline(timelineType, ExchangeCalendarLoaderPluginConstants.TimelineTypeName, ExchangeCalendarLoaderPluginConstants.TimelineTypeName, timeline => timeline.TimelineType.GetDefaultDisplayName()));
             timelineTypeRegistry.RegisterTimelineEntityFactory(ExchangeCalendarLoaderPluginConstants.TimelineTypeName,

@@ -32,39 +32,35 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
         {
             await RefreshUserTokenIfNeeded(timeline).ConfigureAwait(false);
 
-            var calendarItems = await _dataAccessApi.GetCalendarItems(_globCredentials.AccessToken, from, to).ConfigureAwait(false);
-            return calendarItems;
+            return await _dataAccessApi.GetCalendarItems(_globCredentials.AccessToken, from, to).ConfigureAwait(false);
         }
 
         public async Task<Office365TimeZone> GetTimezoneSetting(ExchangeCalendarTimeline timeline = null)
         {
             await RefreshUserTokenIfNeeded(timeline).ConfigureAwait(false);
 
-            var settings = await _dataAccessApi.GetCalendarTimeZoneSetting(_globCredentials.AccessToken).ConfigureAwait(false);
-            return settings;
+            return await _dataAccessApi.GetCalendarTimeZoneSetting(_globCredentials.AccessToken).ConfigureAwait(false);
         }
 
         private async Task RefreshUserTokenIfNeeded(ExchangeCalendarTimeline timeline)
         {
+            var tokenExpiresSoon =
+                _globCredentials.ValidUntilUtc < DateTime.UtcNow.Add(TimeSpan.FromMinutes(2));
+
+            if (tokenExpiresSoon)
             {
-                var tokenExpiresSoon =
-                    _globCredentials.ValidUntilUtc < DateTime.UtcNow.Add(TimeSpan.FromMinutes(2));
-
-                if (tokenExpiresSoon)
+                if (_globCredentials.SerializedTokenCache == null)
                 {
-                    if (_globCredentials.SerializedTokenCache == null)
-                    {
-                        await _authentication.AuthenticateAsync().ConfigureAwait(false);
-                    }
-                    else
-                    {
-                        await _authentication.RefreshTokenSilentlyAsync(false).ConfigureAwait(false);
-                    }
+                    await _authentication.AuthenticateAsync().ConfigureAwait(false);
+                }
+                else
+                {
+                    await _authentication.RefreshTokenSilentlyAsync(false).ConfigureAwait(false);
+                }
 
-                    if (timeline != null)
-                    {
-                        SaveUserToken(timeline);
-                    }
+                if (timeline != null)
+                {
+                    SaveUserToken(timeline);
                 }
             }
         }
@@ -76,7 +72,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
             timeline.SerializedTokenCache = _globCredentials.SerializedTokenCache.Select(a => (int)a).ToArray();
             timeline.SerializedTokenCacheFormat = _globCredentials.SerializedTokenCacheFormat;
 
-            var updatedTimelineInstance = _timelinesMessageClient.SaveTimeline((Timeline)timeline, CancellationToken.None).Result;
+            var updatedTimelineInstance = _timelinesMessageClient.SaveTimeline(timeline, CancellationToken.None).Result;
             timeline.Timestamp = updatedTimelineInstance.Timestamp;
         }
     }

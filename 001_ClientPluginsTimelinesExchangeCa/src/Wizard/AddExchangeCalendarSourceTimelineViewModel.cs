@@ -28,7 +28,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
     private readonly Office365Authentication _authentication;
     private readonly Office365Credentials _credentials;
     private readonly Office365CalendarService _office365CalenderService;
-    private readonly IPE _iIpe;
+    private readonly IPE _ipe;
     private readonly GlobalAppSettings _globalAppSettings;
     private bool _redirectToGraph;
     private string _updateInterval = null!;
@@ -119,14 +119,14 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
       Office365Credentials credentials,
       Office365Authentication authentication,
       Office365CalendarService office365CalenderService,
-      IPE iIpe, GlobalAppSettings globalAppSettings)
+      IPE ipe, GlobalAppSettings globalAppSettings)
     {
       _timelineFactory = timelineFactory;
       _timelineEntityFactory = timelineEntityFactory;
       _credentials = credentials;
       _authentication = authentication;
       _office365CalenderService = office365CalenderService;
-      _iIpe = iIpe;
+      _ipe = ipe;
       _globalAppSettings = globalAppSettings;
 
       Name = Translation.Current[TranslationKeys.Timelines.Exchange255.AddExchangeTimeline];
@@ -253,7 +253,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
           Clock.Now().Date,
           Clock.Now().AddDays(1).Date,
           _office365CalenderService,
-          _iIpe.Decrypt,
+          _ipe.Decrypt,
           DayStartShift.GetCurrentShift(_globalAppSettings).Time);
 
         if (State.EditedTimeline == null)
