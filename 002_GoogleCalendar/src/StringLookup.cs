@@ -20,7 +20,7 @@ internal sealed class StringLookup
         {
             long length;
             BinaryReader binaryReader;
-            Stream stream = av.mh(Assembly.GetExecutingAssembly().GetManifestResourceStream(decoder(0)));
+            Stream stream = StringTableStream.Open(Assembly.GetExecutingAssembly().GetManifestResourceStream(decoder(0)));
             binaryReader = new BinaryReader(stream);
             entries = new Dictionary<int, string>();
             length = stream.Length;

@@ -29,51 +29,47 @@ namespace ClientPlugins.Timelines.GoogleCalendar
         public Activity[] GetEvents(string timelineKey, Func<Group> createGroup, Func<Activity> createActivity, string[] calendarIds, DateTime from, DateTime to)
         {
             return _googleCalendarService.GetCalendarEvents(timelineKey, from, to, calendarIds)
-                .Result.SelectMany(calculateGroup => GetActivities(calculateGroup, createGroup, from, to, createActivity))
+                .Result.SelectMany(calendarEventGroup => GetActivities(calendarEventGroup, createGroup, from, to, createActivity))
                 .ToArray();
         }
 
-        private IEnumerable<Activity> GetActivities(CalendarEventGroup calculateGroup, Func<Group> createGroup, DateTime from, DateTime to, Func<Activity> createActivity)
+        private IEnumerable<Activity> GetActivities(CalendarEventGroup calendarEventGroup, Func<Group> createGroup, DateTime from, DateTime to, Func<Activity> createActivity)
         {
             var dayStartTimeShift = _globalAppSettings.GetSnapshot().GetDayStartShift();
             var group = createGroup();
-            group.SourceId = calculateGroup.Id;
-            group.Color = calculateGroup.Color;
-            group.DisplayKey = group.DisplayName = calculateGroup.Title;
+            group.SourceId = calendarEventGroup.Id;
+            group.Color = calendarEventGroup.Color;
+            group.DisplayKey = group.DisplayName = calendarEventGroup.Title;
 
-            IEnumerable<Activity> activities = calculateGroup.CalendarEvents.Where(cE =>
+            return calendarEventGroup.CalendarEvents.Where(calendarEvent =>
                 {
-                    if (cE.IsAllDay) return false;
-                    var endTime = cE.EndTime;
-                    return DateTimeHelper.FromUnshiftedDateTime(endTime.DateTime) > from.AsStartDate(dayStartTimeShift) && DateTimeHelper.FromUnshiftedDateTime(cE.StartTime.DateTime) < to.AsStartDate(dayStartTimeShift);
+                    if (calendarEvent.IsAllDay) return false;
+                    return DateTimeHelper.FromUnshiftedDateTime(calendarEvent.EndTime.DateTime) > from.AsStartDate(dayStartTimeShift) && DateTimeHelper.FromUnshiftedDateTime(calendarEvent.StartTime.DateTime) < to.AsStartDate(dayStartTimeShift);
                 }
-            ).Select(evnt =>
+            ).Select(calendarEvent =>
                 {
+                    var activity = createActivity();
+                    activity.SourceId = group.GroupId + "|" + calendarEvent.Id;
+                    activity.DisplayName = calendarEvent.Summary + (string.IsNullOrEmpty(calendarEvent.Location) ? "" : " - " + calendarEvent.Location);
+                    activity.DetailsDescription = activity.DisplayName.GetPluginDetailsDescription(calendarEvent.Description);
+
+                    activity.TooltipDescription = activity.DisplayName.GetPluginTooltipDescription(calendarEvent.Description);
+
+                    activity.Group = group;
+                    if (!calendarEvent.IsAllDay)
                     {
-                        var activity = createActivity();
-                        activity.SourceId = group.GroupId + "|" + evnt.Id;
-                        activity.DisplayName = evnt.Summary + (string.IsNullOrEmpty(evnt.Location) ? "" : " - " + evnt.Location);
-                        activity.DetailsDescription = activity.DisplayName.GetPluginDetailsDescription(evnt.Description);
-
-                        activity.TooltipDescription = activity.DisplayName.GetPluginTooltipDescription(evnt.Description);
-
-                        activity.Group = group;
-                        if (!evnt.IsAllDay)
-                        {
-                            activity.StartTime = (DateTimeOffset)(from > evnt.StartTime.DateTime ? from : evnt.StartTime.DateTime);
-                            activity.EndTime = (DateTimeOffset)(to < evnt.EndTime.DateTime ? to : evnt.EndTime.DateTime);
-                        }
-                        else
-                        {
-                            activity.StartTime = (DateTimeOffset)(from);
-                            activity.EndTime = (DateTimeOffset)(to);
-                        }
-                        activity.IsActive = true;
-                        return activity;
+                        activity.StartTime = from > calendarEvent.StartTime.DateTime ? from : calendarEvent.StartTime.DateTime;
+                        activity.EndTime = to < calendarEvent.EndTime.DateTime ? to : calendarEvent.EndTime.DateTime;
                     }
+                    else
+                    {
+                        activity.StartTime = from;
+                        activity.EndTime = to;
+                    }
+                    activity.IsActive = true;
+                    return activity;
                 }
             );
-            return activities;
         }
     }
 }

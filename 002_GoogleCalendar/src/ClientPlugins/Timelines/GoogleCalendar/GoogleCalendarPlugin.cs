@@ -11,7 +11,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar
     /// <summary>
     /// Defines google calendar plugin, with timeline and source type names and such.
     /// </summary>
-    [PluginAttribute]
+    [Plugin]
     public class GoogleCalendarPlugin
     {
         public const string SourceTypeName = "ManicTime/GoogleCalendar";
