@@ -26,7 +26,7 @@ public class OutlookCalendarActivityFetcher : IActivityFetcher
     public IEnumerable<Activity> Enumerate(Timeline timeline, int startDate, int endDate, string query,
         DefaultNodeBehavior defaultNodeBehavior)
     {
-        DayStartShift dayStartShift = _globalAppSettings.GetSnapshot(null, false).GetDayStartShift();
+        DayStartShift dayStartShift = _globalAppSettings.GetSnapshot().GetDayStartShift();
 
         for (int i = endDate; i >= startDate; i--)
         {
@@ -36,9 +36,9 @@ public class OutlookCalendarActivityFetcher : IActivityFetcher
                          calendarTimeline.UseCategories,
                          () => _timelineEntityFactory.Create<Finkit.ManicTime.Plugins.Groups.Group>(calendarTimeline),
                          () => _timelineEntityFactory.Create<Activity>(calendarTimeline),
-                         i.AsStartDateTime((System.TimeSpan)dayStartShift),
-                         i.AsEndDateTime((System.TimeSpan)dayStartShift),
-                         (System.TimeSpan)dayStartShift).OrderByDescending(a => a.EndTime))
+                         i.AsStartDateTime(dayStartShift),
+                         i.AsEndDateTime(dayStartShift),
+                         dayStartShift).OrderByDescending(a => a.EndTime))
             {
                 yield return activity;
             }

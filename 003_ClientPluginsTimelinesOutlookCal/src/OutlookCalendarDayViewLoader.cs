@@ -43,7 +43,7 @@ public class OutlookCalendarDayViewLoader : IDayViewLoader
                                     outlookCalendarTimeline),
                                 () => _timelineEntityFactory.Create<Activity>(outlookCalendarTimeline),
                                 fromLocalTime, toLocalTime,
-                                (System.TimeSpan)_globalAppSettings.GetSnapshot(null, false).GetDayStartShift()),
+                                _globalAppSettings.GetSnapshot().GetDayStartShift()),
                             new Folder[0], null)), null);
                     }
                     catch (System.Exception ex)

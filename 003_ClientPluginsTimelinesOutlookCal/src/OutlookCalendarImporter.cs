@@ -92,29 +92,29 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                     items.InvokeComMember(ResourceStrings.GetString(18518), BindingFlags.InvokeMethod, ResourceStrings.GetString(18515), false);
                     items.InvokeComMember("IncludeRecurrences", BindingFlags.SetProperty, true);
                     var foundItems = items.InvokeComMember("Find", BindingFlags.InvokeMethod, criteria);
-                    var groups = foundItems.InvokeComMember(ResourceStrings.GetString(18539), BindingFlags.InvokeMethod);
+                    var appointment = foundItems.InvokeComMember(ResourceStrings.GetString(18539), BindingFlags.InvokeMethod);
                     var actualOutlookGroups = new Dictionary<string, Group>();
 
-                    while (groups != null)
+                    while (appointment != null)
                     {
-                        var startTime = (DateTime)groups.InvokeComMember("Start", BindingFlags.GetProperty);
-                        var endTime = (DateTime)groups.InvokeComMember("End", BindingFlags.GetProperty);
-                        var isAllDayEvent = (bool)groups.InvokeComMember(ResourceStrings.GetString(18586), BindingFlags.GetProperty);
+                        var startTime = (DateTime)appointment.InvokeComMember("Start", BindingFlags.GetProperty);
+                        var endTime = (DateTime)appointment.InvokeComMember("End", BindingFlags.GetProperty);
+                        var isAllDayEvent = (bool)appointment.InvokeComMember(ResourceStrings.GetString(18586), BindingFlags.GetProperty);
 
                         if (!(isAllDayEvent || startTime > to || endTime < from || startTime >= endTime)
                             || isAllDayEvent && !(DateTimeHelper.FromUnshiftedDateTime(startTime) > from.AsStartDate(dayStartShift)))
                         {
-                            var subject = groups.InvokeComMember("Subject", BindingFlags.GetProperty).ToString();
-                            var firstTooltipLine = groups.InvokeComMember(ResourceStrings.GetString(18598), BindingFlags.GetProperty).ToString();
-                            var location = groups.InvokeComMember("Location", BindingFlags.GetProperty).ToString();
-                            var itemId = groups.InvokeComMember(ResourceStrings.GetString(18638), BindingFlags.GetProperty).ToString();
-                            var secondTooltipLine = groups.InvokeComMember(ResourceStrings.GetString(18609), BindingFlags.GetProperty).ToString();
+                            var subject = appointment.InvokeComMember("Subject", BindingFlags.GetProperty).ToString();
+                            var firstTooltipLine = appointment.InvokeComMember(ResourceStrings.GetString(18598), BindingFlags.GetProperty).ToString();
+                            var location = appointment.InvokeComMember("Location", BindingFlags.GetProperty).ToString();
+                            var itemId = appointment.InvokeComMember(ResourceStrings.GetString(18638), BindingFlags.GetProperty).ToString();
+                            var secondTooltipLine = appointment.InvokeComMember(ResourceStrings.GetString(18609), BindingFlags.GetProperty).ToString();
 
                             var activity = getNewActivity();
                             activity.SourceId = itemId;
 
                             activity.DisplayName = subject + (!string.IsNullOrEmpty(location) ? " (" + location + ")" : "");
-                            var categories = groups.InvokeComMember("Categories", BindingFlags.GetProperty).ToString();
+                            var categories = appointment.InvokeComMember("Categories", BindingFlags.GetProperty).ToString();
 
                             if (useCategories)
                             {
@@ -143,13 +143,8 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                                     : secondTooltipLine;
                             activity.TooltipDescription = tooltipDescription;
 
-                            string description = tooltipDescription;
-                            activity.DetailsDescription =
-                                ActivityReportActivityDisplayExtensions.GetPluginDetailsDescription(activity.DisplayName,
-                                    description);
-                            activity.TooltipDescription =
-                                ActivityReportActivityDisplayExtensions.GetPluginTooltipDescription(activity.DisplayName,
-                                    description);
+                            activity.DetailsDescription = activity.DisplayName.GetPluginDetailsDescription(tooltipDescription);
+                            activity.TooltipDescription = activity.DisplayName.GetPluginTooltipDescription(tooltipDescription);
 
                             if (isAllDayEvent)
                             {
@@ -165,8 +160,8 @@ namespace ClientPlugins.Timelines.OutlookCalendar
 
                             results.Add(activity);
                         }
-                        Marshal.ReleaseComObject(groups);
-                        groups = foundItems.InvokeComMember("FindNext", BindingFlags.InvokeMethod);
+                        Marshal.ReleaseComObject(appointment);
+                        appointment = foundItems.InvokeComMember("FindNext", BindingFlags.InvokeMethod);
                     }
                     Marshal.ReleaseComObject(items);
                     Marshal.ReleaseComObject(calendar);

@@ -23,7 +23,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
             Add(_defaultGroup);
         }
 
-        #region Conver Outlook color to real color
+        #region Convert Outlook color to real color
         public static int MapOutlookColorToColor(int outlookColor)
         {
             unchecked

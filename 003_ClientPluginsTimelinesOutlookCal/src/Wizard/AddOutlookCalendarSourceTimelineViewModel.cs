@@ -192,9 +192,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
         {
             return Task.Run(() => Application.Current.Dispatcher.Invoke(() =>
             {
-                int updateIntervalInt;
-
-                if (string.IsNullOrEmpty(UpdateInterval) || !int.TryParse(UpdateInterval, out updateIntervalInt))
+                if (string.IsNullOrEmpty(UpdateInterval) || !int.TryParse(UpdateInterval, out _))
                 {
                     UpdateInterval = "300";
                 }
@@ -265,7 +263,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
                     () => timelineEntityFactory.Create<Activity>(timeline),
                     Clock.Now().Date,
                     Clock.Now().AddDays(1).Date,
-                    (TimeSpan)globalAppSettings.GetSnapshot().GetDayStartShift());
+                    globalAppSettings.GetSnapshot().GetDayStartShift());
 
                 if (State.EditedTimeline == null)
                 {
