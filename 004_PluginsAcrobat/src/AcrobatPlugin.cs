@@ -44,25 +44,25 @@ namespace Plugins.Acrobat
         private DocumentInfo ResolveDocumentInfo()
         {
             dynamic acrobat = null;
-            dynamic plugin = null;
+            dynamic activeDocument = null;
             dynamic document = null;
-            dynamic test = null;
+            dynamic jsObject = null;
             dynamic fullPathName = null;
 
             try
             {
                 acrobat = Activator.CreateInstance(Type.GetTypeFromProgID("AcroExch.App"));
-                plugin = GetProperty(acrobat, "GetActiveDoc", BindingFlags.InvokeMethod, null);
+                activeDocument = GetProperty(acrobat, "GetActiveDoc", BindingFlags.InvokeMethod, null);
 
-                if (plugin == null)
+                if (activeDocument == null)
                 {
                     ApplicationLog.WriteInfo("No document found from Adobe reader.");
                     return null;
                 }
 
-                document = GetProperty(plugin, "GetPDDoc", BindingFlags.InvokeMethod, null);
-                test = GetProperty(document, "GetJSObject", BindingFlags.InvokeMethod, null);
-                fullPathName = GetProperty(test, "URL", BindingFlags.GetProperty, null);
+                document = GetProperty(activeDocument, "GetPDDoc", BindingFlags.InvokeMethod, null);
+                jsObject = GetProperty(document, "GetJSObject", BindingFlags.InvokeMethod, null);
+                fullPathName = GetProperty(jsObject, "URL", BindingFlags.GetProperty, null);
 
                 if (fullPathName != null)
                 {
@@ -87,12 +87,12 @@ namespace Plugins.Acrobat
             }
             finally
             {
-                if (test != null)
-                    Marshal.ReleaseComObject(test);
+                if (jsObject != null)
+                    Marshal.ReleaseComObject(jsObject);
                 if (document != null)
                     Marshal.ReleaseComObject(document);
-                if (plugin != null)
-                    Marshal.ReleaseComObject(plugin);
+                if (activeDocument != null)
+                    Marshal.ReleaseComObject(activeDocument);
                 if (acrobat != null)
                     Marshal.ReleaseComObject(acrobat);
             }

@@ -9,7 +9,7 @@ using ManicTime.Client.Tracker.Win.EventTracking.Publishers.ApplicationTracking.
 
 namespace Plugins.AutoDeskInventor
 {
-    [DocumentRetreiverAttribute(DocumentCacheOption = DocumentCacheOption.UseCache)]
+    [DocumentRetreiver(DocumentCacheOption = DocumentCacheOption.UseCache)]
     public class InventorRetriever : DocumentRetreiverBase
     {
         private const uint ServerCallRetryLater = 2147549450u;
@@ -49,10 +49,7 @@ namespace Plugins.AutoDeskInventor
 
             try
             {
-                var progId = "Inventor.Application";
-
-                var app = MarshalEx.GetActiveObject(progId);
-                inventorApp = app;
+                inventorApp = MarshalEx.GetActiveObject("Inventor.Application");
 
                 dynamic activeDocument = ReflectionDynamicWrapperExtension.GetReflectionDynamicWrapper(inventorApp).ActiveDocument;
                 dynamic path = ReflectionDynamicWrapperExtension.GetReflectionDynamicWrapper(activeDocument).FullFileName;
