@@ -29,28 +29,28 @@ public class CustomTitleFileWatcher
     {
         add
         {
-            EventHandler orig_Changed;
+            EventHandler original;
             EventHandler source = this.changed;
             do
             {
-                orig_Changed = source;
-                EventHandler value_ = (EventHandler)Delegate.Combine(orig_Changed, value);
-                source = Interlocked.CompareExchange(ref this.changed, value_, orig_Changed);
+                original = source;
+                EventHandler updated = (EventHandler)Delegate.Combine(original, value);
+                source = Interlocked.CompareExchange(ref this.changed, updated, original);
             }
-            while (orig_Changed != source);
+            while (original != source);
         }
         remove
         {
-            EventHandler orig_Changed;
+            EventHandler original;
             EventHandler source = this.changed;
             do
             {
-                orig_Changed = source;
-                EventHandler value_ = (EventHandler)Delegate.Remove(orig_Changed, value);
+                original = source;
+                EventHandler updated = (EventHandler)Delegate.Remove(original, value);
                 source = Interlocked.CompareExchange(ref this.changed,
-                    value_, orig_Changed);
+                    updated, original);
             }
-            while (orig_Changed != source);
+            while (original != source);
         }
     }
 

@@ -121,9 +121,9 @@ namespace Plugins.CustomTitle
         public void ConfigureServices(IServiceCollection services)
         {
             var jumpListRecentFileRetriever = new JumpListRecentFileRetriever();
-            CustomTitleRetreiver customTitleRetreiver;
+            var customTitleRetreiver = new CustomTitleRetreiver(_pluginContext.AssemblyDir, _pluginContext.ContentDir, jumpListRecentFileRetriever);
             services.AddSingleton(jumpListRecentFileRetriever);
-            services.AddSingleton<IDocumentRetreiver>(customTitleRetreiver = new CustomTitleRetreiver(_pluginContext.AssemblyDir, _pluginContext.ContentDir, jumpListRecentFileRetriever));
+            services.AddSingleton<IDocumentRetreiver>(customTitleRetreiver);
             services.AddSingleton(customTitleRetreiver);
         }
     }

@@ -197,8 +197,7 @@ namespace Plugins.CustomTitle
             {
                 var file = new FileInfo(fileName);
 
-                var autoDestFile = JumpListFile.Create(fileName, file.LastWriteTime);
-                return new[] { autoDestFile };
+                return new[] { JumpListFile.Create(fileName, file.LastWriteTime) };
             }
 
             // Without a single file, the whole per-user AutomaticDestinations folder is scanned
@@ -227,9 +226,7 @@ namespace Plugins.CustomTitle
             {
                 // For "<id>.automaticDestinations-ms" the id becomes AppId. Callers pass the
                 // file's last write time as the timestamp.
-                var appIdString = Path.GetFileNameWithoutExtension(fileName);
-
-                return new JumpListFile(fileName, appIdString, lastAccessTime);
+                return new JumpListFile(fileName, Path.GetFileNameWithoutExtension(fileName), lastAccessTime);
             }
         }
 
