@@ -47,7 +47,8 @@ namespace ManicTime.Client.Plugins.Brave
         }
 
         /// <inheritdoc />
-        public DocumentInfo? GetDocumentFromProcess(nint windowHandle)        {           
+        public DocumentInfo? GetDocumentFromProcess(nint windowHandle)
+        {
             var url = BraveHelpers.ParseDocumentUri(_addressBarPath.GetTextValue(windowHandle));
             if (url is not null)
             {
@@ -58,7 +59,6 @@ namespace ManicTime.Client.Plugins.Brave
                     DocumentType = "web browser"
                 };
             }
-            
 
             return null;
         }
